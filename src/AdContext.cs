@@ -85,10 +85,10 @@ namespace ralnoBex.Ads
         /// </summary>
         internal void InvokeAllCallbacks (object sender, AdEventArgs args)
         {
-            InvokeLoadingCallback (this, args);
+            InvokeLoadingCallback (sender, args);
             if (ShowInvoked) {
                 ShowInvoked = false;
-                InvokeShowingCallback (this, args);
+                InvokeShowingCallback (sender, args);
             }
         }
 

@@ -149,7 +149,8 @@ namespace ralnoBex.Ads
         #region Loading & Showing
         /// <summary>
         /// Example: 5 networks, current 1, MaxPreloads 2: networks 1 and 2 load and _loadingIdx
-        /// becomes 3; after 1 fails, only network 3 is newly started.
+        /// becomes 3; after 1 fails, network 2 gets the callback and only network 3 is newly
+        /// started.
         /// </summary>
         void LoadAdFromCurrentNetwork ()
         {
@@ -167,17 +168,17 @@ namespace ralnoBex.Ads
             if (end > _networks.Length)
                     end = _networks.Length;
 
-            if (idx < end) {
-                _loadingIdx = end;
+            if (idx < end)
+                    _loadingIdx = end;
 
-                // Only the current network carries the callback; the extra preloads warm up
-                // silently and are checked later through GetAdState.
-                if (idx == _currentIdx)
-                        _networks [idx++].LoadAd (AdType, OnLoadingCallback);
+            // Only the current network carries the callback, whether it starts now or was
+            // preloaded before; the extra preloads warm up silently.
+            if (idx == _currentIdx)
+                    idx++;
+            _networks [_currentIdx].LoadAd (AdType, OnLoadingCallback);
 
-                while (idx < end)
-                        _networks [idx++].LoadAd (AdType);
-            }
+            while (idx < end)
+                    _networks [idx++].LoadAd (AdType);
         }
 
         void OnLoadingCallback (object sender, AdEventArgs args)

@@ -234,16 +234,18 @@ namespace ralnoBex.Ads
         #endregion
 
         /// <summary>
-        /// Times out contexts stuck in Loading; because each timeout restarts in a fresh frame,
-        /// this repeats every frame unless the state changes.
+        /// Times out contexts stuck in Loading; a timed out context is Failed, so the next LoadAd
+        /// asks the network again.
         /// </summary>
         protected virtual void Update ()
         {
             AdContext[] contextes = AdContexts;
             for (int i = 0; i < contextes.Length; ++i) {
                 var context = contextes [i];
-                if (context.CheckForLoadingTimeout (Time.deltaTime))
-                        context.InvokeAllCallbacks (this, new AdEventArgs (context.AdType, AdResultCodes.Timeout));
+                if (context.CheckForLoadingTimeout (Time.deltaTime)) {
+                    context.State = AdStates.Failed;
+                    context.InvokeAllCallbacks (this, new AdEventArgs (context.AdType, AdResultCodes.Timeout));
+                }
             }
         }
     } // AdNetwork

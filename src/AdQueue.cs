@@ -53,14 +53,15 @@ namespace ralnoBex.Ads
             if (_queue.Count == 0)
                     return;
 
-            // The item leaves the queue as soon as it starts showing, so Count counts only waiting
-            // items after this point.
-            AdQueueItem item = _queue.Dequeue ();
+            // The item stays at the head while it is shown, so Count counts it too, and leaves the
+            // queue only once its show has ended.
+            AdQueueItem item = _queue.Peek ();
             item.Entry.ShowAd ((object sender, AdEventArgs args) => {
                 if (item.Callback != null)
                     item.Callback(sender, args);
                 // Each completion starts the next waiting item, so the queue drains one show at a
                 // time.
+                _queue.Dequeue ();
                 ShowNext();
                 return;
             });

@@ -16,6 +16,7 @@ namespace ralnoBex.Ads
 
         EmptyRequest,
         InvalidState,
-        Overflow
+        Overflow,
+        AllNetworksFailed
     }
 }
