@@ -9,7 +9,7 @@ using UnityEngine;
 
 static class Program
 {
-    static StandInAdNetwork AddNetwork (string name, AdTypes types, bool fill)
+    static void AddNetwork (string name, AdTypes types, bool fill)
     {
         StandInAdNetwork network = new GameObject (name).AddComponent<StandInAdNetwork> ();
         network.Name = name;
@@ -17,7 +17,6 @@ static class Program
         network.Fill = fill;
         network.Init ();
         AdMediator.Instance.AddNetwork (network);
-        return network;
     }
 
     static void Main (string[] args)
