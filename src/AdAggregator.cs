@@ -123,9 +123,7 @@ namespace ralnoBex.Ads
                 return;
             }
 
-            // The queue looked up above is only used as a null check; both full-screen types share
-            // this one queue.
-            _modalQueue.Show (entry, callback);
+            queue.Show (entry, callback);
         }
         #endregion
     } // AdAggregator
