@@ -12,7 +12,7 @@ namespace ralnoBex.Ads
         AdContext _context;
 
         int _currentIdx;
-        int _loadingFirtsIdx;
+        int _loadingFirstIdx;
 
         float _autoloadingTimer;
         int _autoloadingAttempt;
@@ -74,7 +74,7 @@ namespace ralnoBex.Ads
             UpdateAutoloadingTimer (true);
 
             _currentIdx = 0;
-            _loadingFirtsIdx = 0;
+            _loadingFirstIdx = 0;
             _entries.Clear ();
         }
 
@@ -131,7 +131,7 @@ namespace ralnoBex.Ads
                 _context.AddLoadingCallback (callback);
                 // Remembers where this load began so failure stops after one full pass through the
                 // entries.
-                _loadingFirtsIdx = _currentIdx;
+                _loadingFirstIdx = _currentIdx;
                 _entries [_currentIdx].LoadAd (OnLoadingCallback);
                 break;
             }
@@ -167,7 +167,7 @@ namespace ralnoBex.Ads
                 _context.State = AdStates.Loading;
                 _context.ShowInvoked = true;
                 _context.AddShowingCallback (callback);
-                _loadingFirtsIdx = _currentIdx;
+                _loadingFirstIdx = _currentIdx;
                 _entries [_currentIdx].LoadAd (OnLoadingCallback);
                 break;
             }
@@ -192,7 +192,7 @@ namespace ralnoBex.Ads
                 // On failure try the next entry; returning to the starting index means every entry
                 // failed once.
                 MoveToNextEntry ();
-                if (_currentIdx == _loadingFirtsIdx) {
+                if (_currentIdx == _loadingFirstIdx) {
                     UpdateAutoloadingTimer (false);
                     _context.State = AdStates.Failed;
                     _context.InvokeAllCallbacks (this, new AdEventArgs (_context.AdType, _entries.Count > 0 ? AdResultCodes.AllNetworksFailed : AdResultCodes.EmptyRequest));
