@@ -71,9 +71,9 @@ namespace ralnoBex.Ads
                 // Computed once from the contexts and cached; a network with no contexts
                 // recomputes on every call.
                 if (_supportedAdTypes == AdTypes.None) {
-                    AdContext[] contextes = AdContexts;
-                    for (int i = 0; i < contextes.Length; ++i) {
-                        _supportedAdTypes |= contextes [i].AdType;
+                    AdContext[] contexts = AdContexts;
+                    for (int i = 0; i < contexts.Length; ++i) {
+                        _supportedAdTypes |= contexts [i].AdType;
                     }
                 }
 
@@ -89,10 +89,10 @@ namespace ralnoBex.Ads
 
         protected virtual AdContext GetAdContext (AdTypes type)
         {
-            AdContext[] contextes = AdContexts;
-            for (int i = 0; i < contextes.Length; ++i)
-                    if (contextes [i].AdType == type)
-                            return contextes [i];
+            AdContext[] contexts = AdContexts;
+            for (int i = 0; i < contexts.Length; ++i)
+                    if (contexts [i].AdType == type)
+                            return contexts [i];
             return null;
         }
 
@@ -239,9 +239,9 @@ namespace ralnoBex.Ads
         /// </summary>
         protected virtual void Update ()
         {
-            AdContext[] contextes = AdContexts;
-            for (int i = 0; i < contextes.Length; ++i) {
-                var context = contextes [i];
+            AdContext[] contexts = AdContexts;
+            for (int i = 0; i < contexts.Length; ++i) {
+                var context = contexts [i];
                 if (context.CheckForLoadingTimeout (Time.deltaTime)) {
                     context.State = AdStates.Failed;
                     context.InvokeAllCallbacks (this, new AdEventArgs (context.AdType, AdResultCodes.Timeout));
